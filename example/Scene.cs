@@ -140,7 +140,7 @@ public static class Scene {
     // side: -1 for the left part of a floor, 1 for the right part.
     static GameObject Shaft(string name, int side, bool entrance) {
         GameObject shaft = Art(name, Vector3.zero, entrance ? "Shaft Door Frame" : "Shaft Wall");
-        Label(shaft.transform, "FloorNumber", "", new Vector3(-0.85f, 0.9f, side * 4));
+        if (side < 0) Label(shaft.transform, "FloorNumber", "", new Vector3(-0.85f, 0.9f, -4));
         float y = -0.925f;
         Obj("POS_BEHIND_DOOR", shaft.transform, new Vector3(-1.5f, y, side * 1.5f));
         Obj("POS_INFRONT_DOOR", shaft.transform, new Vector3(-0.3f, y, side * 1.5f));

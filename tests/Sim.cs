@@ -13,13 +13,20 @@ public sealed class Sim : IDisposable {
     public readonly string Dir = Directory.CreateTempSubdirectory("elevator").FullName;
     public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
 
-    // prefs: lines of playerprefs.txt; by default the quality test is done and the port is the listener's.
-    public Sim(params string[] prefs) {
+    // The settings point the client at the listener; unless this is the first start, the quality test is done.
+    public Sim(bool firstStart = false) {
         listener.Start();
         Directory.SetCurrentDirectory(Dir);
-        File.WriteAllLines("playerprefs.txt", prefs.Length > 0 ? prefs : new[] { "int\tPerformance\t1", "int\tport\t" + Port });
+        File.WriteAllText("playerprefs.txt", "int\tport\t" + Port + (firstStart ? "" : "\nint\tPerformance\t1"));
         Scene.Build();
     }
+
+    public const string Setup = "<SERVER><SETUP/><NUMFLOORS>3</NUMFLOORS><NUMELEVATORS>1</NUMELEVATORS><DOORLEFT_0>1</DOORLEFT_0><DOORRIGHT_0>0</DOORRIGHT_0>"
+        + "<ENTRANCE_0_0/><SIDE_0_0>0</SIDE_0_0><ENTRANCE_0_1/><SIDE_0_1>0</SIDE_0_1><ENTRANCE_0_2/><SIDE_0_2>0</SIDE_0_2></SERVER>";
+
+    // An UPDATE of elevator 0 at the given time and height, with more elements as they stand in the line.
+    public static string Update(int ms, float height, string more = "") =>
+        $"<SERVER><UPDATE/><TIMESTAMP_MS>{ms}</TIMESTAMP_MS><HEIGHT_0>{height.ToString(System.Globalization.CultureInfo.InvariantCulture)}</HEIGHT_0>{more}</SERVER>";
 
     public T Find<T>(string name) => GameObject.Find(name).GetComponent<T>();
 

@@ -748,7 +748,7 @@ public class XMLParser : MonoBehaviour {
             passengerToAdd.Add("ELEVATOR", Elevat.ToString());
             passengerToAdd.Add("ACTIVATIONTIME", activationTime.ToString(ivc));
             passengerToAdd.Add("WEIGHT", weight.ToString());
-            passengerToAdd.Add("USEHIGHPRIO", usesHighPrio.ToString());
+            passengerToAdd.Add("USESHIGHPRIO", usesHighPrio.ToString());
             passengerToAdd.Add("ID", UnityEngine.Random.Range(1, 10000).ToString());
             addPassenger(passengerToAdd);
         }
