@@ -72,7 +72,11 @@ public static class Commands {
         foreach (Component c in t.GetComponents<Component>()) {
             if (c is Text text) line += " \"" + text.text + "\"";
             if (c is Renderer r) line += " [" + string.Join(", ", r.materials.Select(m => m ? m.name : "none")) + "]";
-            if (c is Image image) line += " image " + (image.enabled ? "on" : "off");
+            if (c is Image image) line += " image " + (image.enabled ? "on" : "off") + (image.sprite ? " " + image.sprite.name : "");
+            if (c is InputField field) line += " \"" + field.text + "\"";
+            if (c is Toggle toggle) line += toggle.isOn ? " on" : " off";
+            if (c is Slider slider) line += " " + slider.value;
+            if (c is Dropdown dropdown) line += " " + dropdown.value;
             if (c is Light light) line += " light " + (light.enabled ? "on" : "off");
         }
         Console.WriteLine(line);

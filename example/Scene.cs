@@ -147,8 +147,8 @@ public static class Scene {
         Obj("POS_OUTER_PANEL_1", shaft.transform, new Vector3(0, y, side * 2.3f));
         Obj("POS_OUTER_PANEL_2", shaft.transform, new Vector3(-0.5f, y, side * 2.3f));
         Obj("POS_WAIT_ELEVATOR", shaft.transform, new Vector3(0.7f, y, side * 2f));
-        Obj("POS_INNER_PANEL_1", shaft.transform, new Vector3(0.7f, y, side * 0.4f));
-        Obj("POS_INNER_PANEL_2", shaft.transform, new Vector3(0.35f, y, 0.5f));
+        Obj("POS_INNER_PANEL_1", shaft.transform, new Vector3(0.35f, y, 0.95f));
+        Obj("POS_INNER_PANEL_2", shaft.transform, new Vector3(0.35f, y, 0.6f));
         Obj("POS_EXIT", shaft.transform, new Vector3(-2.5f, y, side * 1.5f));
         if (entrance) {
             GameObject backDoor = Obj("BackDoor", shaft.transform, new Vector3(-0.875f, 0, side * 1.5f));
@@ -273,7 +273,7 @@ public static class Scene {
         }
         GameObject floorTrigger = Obj("CabinFloor", cabin.transform, new Vector3(0.7f, 0, 0));
         floorTrigger.tag = "CabinFloor";
-        Box(floorTrigger, new Vector3(1.3f, 0.2f, 2), 0).isTrigger = true;
+        Box(floorTrigger, new Vector3(1.3f, 0.2f, 2.2f), 0).isTrigger = true;
         return cabin;
     }
 
@@ -311,6 +311,7 @@ public static class Scene {
             walkState = "Blend Tree 0",
             forwardParameter = "forward",
             strafeParameter = "strafe",
+            transitionTime = 0.1f,
         };
         pc.ikWeight = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0));
         GameObject avatar = Art("Avatar", new Vector3(0, 0.9f, 0), "Skin", "Clothes", passenger.transform);

@@ -128,6 +128,9 @@ public class ClientTests {
         sim.Do("key N", "key Alpha2", "key Alpha9");
         sim.Seconds(2);
         var dummies = GameObject.FindGameObjectsWithTag("Player");
+        var places = dummies.Select(d => d.transform.position).ToArray();
+        sim.Seconds(2);
+        Assert.Equal(places, dummies.Select(d => d.transform.position));
         Assert.Equal(new[] { -0.925f, 3.075f }, dummies.Select(d => d.transform.position.y).OrderBy(y => y));
         Assert.All(dummies, d => Assert.Equal(PassengerController.STATE.DUMMY, d.GetComponent<PassengerController>().myState));
         Assert.Equal("2", sim.Find<Text>("Stats/Passengers").text);

@@ -19,6 +19,7 @@ public sealed class Sim : IDisposable {
         Directory.SetCurrentDirectory(Dir);
         File.WriteAllText("playerprefs.txt", "int\tport\t" + Port + (firstStart ? "" : "\nint\tPerformance\t1"));
         Scene.Build();
+        UnityEngine.Random.InitState(7);
     }
 
     public const string Setup = "<SERVER><SETUP/><NUMFLOORS>3</NUMFLOORS><NUMELEVATORS>1</NUMELEVATORS><DOORLEFT_0>1</DOORLEFT_0><DOORRIGHT_0>0</DOORRIGHT_0>"
