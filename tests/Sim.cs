@@ -40,7 +40,7 @@ public sealed class Sim : IDisposable {
     public void Do(params string[] commands) {
         foreach (string c in commands) {
             Commands.Apply(c);
-            Frames(1);
+            Frames(2);
         }
     }
 
@@ -59,7 +59,10 @@ public sealed class Sim : IDisposable {
                 for (string line; (line = reader.ReadLine()) != null;) lock (received) received.Add(line);
             } catch (IOException) { }
         }) { IsBackground = true }.Start();
-        Frames(5);
+        for (int i = 0; i < 5; i++) {
+            Thread.Sleep(10);
+            Frames(1);
+        }
     }
 
     // Sends each line and runs frames until the client has read it, as the server's pause does.
