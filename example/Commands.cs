@@ -24,9 +24,14 @@ public static class Commands {
     }
 
     public static void Apply(string line) {
-        string[] words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length < 2) return;
-        string name = words[1], rest = words.Length > 2 ? words[2] : "";
+        string name = words[1], rest = "";
+        if (words[0] == "key" || words[0] == "type" || words[0] == "set") {
+            string[] parts = name.Split(' ', 2);
+            name = parts[0];
+            rest = parts.Length > 1 ? parts[1] : "";
+        }
         if (words[0] == "key") {
             int frames = rest == "" ? 1 : Math.Max(1, (int)Math.Round(float.Parse(rest, ivc) / Time.deltaTime));
             held[Enum.Parse<KeyCode>(name)] = frames;
@@ -68,7 +73,8 @@ public static class Commands {
     }
 
     static void Show(Transform t, string path) {
-        string line = path + " " + t.position + (t.gameObject.activeSelf ? "" : " (inactive)");
+        Vector3 angles = t.eulerAngles;
+        string line = path + " " + t.position + (angles.magnitude > 0.5f ? " rotated " + angles : "") + (t.gameObject.activeSelf ? "" : " (inactive)");
         foreach (Component c in t.GetComponents<Component>()) {
             if (c is Text text) line += " \"" + text.text + "\"";
             if (c is Renderer r) line += " [" + string.Join(", ", r.materials.Select(m => m ? m.name : "none")) + "]";
