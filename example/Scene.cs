@@ -74,6 +74,7 @@ public static class Scene {
         Obj("Toggle_RANDOMIZE", panel).AddComponent<Toggle>().onValueChanged.AddListener(menuMain.randomizeChanged);
         Slider slider = Obj("Slider_PROBABILITY", panel).AddComponent<Slider>();
         slider.maxValue = 100;
+        slider.value = xml.probability;
         slider.onValueChanged.AddListener(menuMain.probabilityChanged);
         stats.DropDownQuality = Obj("Dropdown_QUALITY", panel).AddComponent<Dropdown>();
         stats.DropDownQuality.onValueChanged.AddListener(menuMain.RenderQualtiyChanged);
@@ -246,7 +247,6 @@ public static class Scene {
 
     static GameObject InnerButton(string name, Transform parent, Vector3 position, GameObject panel, string text) {
         GameObject button = Obj(name, parent, position);
-        button.layer = ButtonLayer;
         Box(button, new Vector3(0.02f, 0.08f, 0.08f), ButtonLayer);
         Label(button.transform, "Text", text);
         ClickHandler handler = button.AddComponent<ClickHandler>();
