@@ -67,8 +67,7 @@ namespace UnityEngine {
         static HashSet<(Collider body, Collider trigger)> touching = new HashSet<(Collider, Collider)>();
         static GameObject hover, pressed;
 
-        static List<Collider> Colliders() =>
-            Host.All().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Collider>()).Where(c => c.enabled).ToList();
+        static List<Collider> Colliders() => Host.Active<Collider>().Where(c => c.enabled).ToList();
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) =>
             Raycast(new Ray(origin, direction), out hitInfo, maxDistance);
@@ -108,11 +107,12 @@ namespace UnityEngine {
 
         // OnTriggerEnter/Stay/Exit for colliders under a Rigidbody that touch a trigger.
         internal static void Step() {
-            List<Collider> all = Colliders();
+            var bodies = Colliders().Select(c => (collider: c, rigidbody: c.attachedRigidbody)).ToList();
+            var triggers = bodies.Where(t => t.collider.isTrigger).ToList();
             var now = new HashSet<(Collider, Collider)>();
-            foreach (Collider body in all.Where(c => c.attachedRigidbody != null))
-                foreach (Collider trigger in all.Where(t => t.isTrigger && t != body && t.attachedRigidbody != body.attachedRigidbody))
-                    if (Overlap(body, trigger)) now.Add((body, trigger));
+            foreach (var body in bodies.Where(b => b.rigidbody != null))
+                foreach (var trigger in triggers.Where(t => t.collider != body.collider && t.rigidbody != body.rigidbody))
+                    if (Overlap(body.collider, trigger.collider)) now.Add((body.collider, trigger.collider));
             foreach (var pair in now) Send(pair, touching.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
             foreach (var pair in touching.Where(p => !now.Contains(p) && p.body && p.trigger)) Send(pair, "OnTriggerExit");
             touching = now;
