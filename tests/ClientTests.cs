@@ -81,9 +81,31 @@ public class ClientTests {
         Assert.False(sim.Find<Image>("Stats/Alarm").enabled);
     }
 
+    [Fact]
+    public void UpdateReachesEachElevatorsOwnPanelWhenAnotherHasNone() {
+        using var sim = new Sim();
+        sim.Accept();
+        sim.Send("<SERVER><SETUP/><NUMFLOORS>3</NUMFLOORS><NUMELEVATORS>2</NUMELEVATORS><ENTRANCE_0_0/><SIDE_0_0>0</SIDE_0_0>"
+            + "<DOORLEFT_1>1</DOORLEFT_1><DOORRIGHT_1>0</DOORRIGHT_1><ENTRANCE_1_0/><SIDE_1_0>0</SIDE_1_0><ENTRANCE_1_1/><SIDE_1_1>0</SIDE_1_1></SERVER>",
+            "<SERVER><UPDATE/><TIMESTAMP_MS>100</TIMESTAMP_MS><HEIGHT_0>0</HEIGHT_0><HEIGHT_1>2</HEIGHT_1><FLOOR_INDICATION_0>0</FLOOR_INDICATION_0>"
+            + "<FLOOR_INDICATION_1>1</FLOOR_INDICATION_1><ENTRANCEDOOR_OPENING_1_1>1</ENTRANCEDOOR_OPENING_1_1></SERVER>");
+        Assert.Null(Find("Elevator_0/InnerPanel_0"));
+        Assert.Equal("1", Find("Elevator_1/InnerPanel_1/FloorIndicator/Text").GetComponent<Text>().text);
+        Assert.Equal(1.05f - 1.3f, Find("OuterDoor_1_1/LongDoor").transform.localPosition.x, 3);
+    }
+
+    [Fact]
+    public void LinesThatArriveTogetherAreEachRead() {
+        using var sim = new Sim();
+        sim.Accept();
+        sim.Send(Sim.Setup + "\n" + Sim.Update(1500, 2));
+        Assert.Equal("1.5 sec", sim.Find<Text>("Stats/Time").text);
+    }
+
     [Theory]
     [InlineData("<CABINDOOR_OPENING_0_L>0.5</CABINDOOR_OPENING_0_L>", 1, "Cabin was moving while left cabin door was NOT fully closed!")]
     [InlineData("<ENTRANCEDOOR_OPENING_0_2>1</ENTRANCEDOOR_OPENING_0_2>", 0, "Entrance door on floor 2 was NOT fully closed!")]
+    [InlineData("<ENTRANCEDOOR_OPENING_0_0>1</ENTRANCEDOOR_OPENING_0_0>", 2, "Entrance door on floor 0 was NOT fully closed!")]
     public void SafetyAlarmLightsTheEngineAndStatsAndIsLogged(string door, float height, string logged) {
         using var sim = new Sim();
         sim.Accept();

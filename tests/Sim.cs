@@ -14,7 +14,9 @@ public sealed class Sim : IDisposable {
     public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
 
     // The settings point the client at the listener; unless this is the first start, the quality test is done.
+    // The client reads each line on the thread pool, which the test's own thread must not starve.
     public Sim(bool firstStart = false) {
+        ThreadPool.SetMinThreads(8, 8);
         listener.Start();
         Directory.SetCurrentDirectory(Dir);
         File.WriteAllText("playerprefs.txt", "int\tport\t" + Port + (firstStart ? "" : "\nint\tPerformance\t1"));

@@ -403,6 +403,8 @@ public class XMLParser : MonoBehaviour {
                 ipc.Setup(outerPanels[Elevat]);
                 ipcs.Add(ipc);
                 innerPanels.Add(panelPrefab);
+            } else {
+                ipcs.Add(null);
             }
 
             elevators.Add(cabinPrefab);
@@ -471,11 +473,11 @@ public class XMLParser : MonoBehaviour {
             if (ipcs.Count > Elevat) {
                 ipc = ipcs[Elevat];
             }
-            if (dict.ContainsKey("FLOOR_INDICATION_" + Elevat)) {
+            if (ipc != null && dict.ContainsKey("FLOOR_INDICATION_" + Elevat)) {
                 ipc.elevatorPosition = Int32.Parse(dict["FLOOR_INDICATION_" + Elevat], ivc);
             }
             //ActiveInnerIND    "ASC_INDICATION_x" "DESC_INDICATION_x"
-            if (dict.ContainsKey("ASC_INDICATION_" + Elevat)) {
+            if (ipc != null && dict.ContainsKey("ASC_INDICATION_" + Elevat)) {
                 if (dict["ASC_INDICATION_" + Elevat] == "1") {
                     ipc.litAscDescIndUP = true;
                 }
@@ -483,7 +485,7 @@ public class XMLParser : MonoBehaviour {
                     ipc.litAscDescIndUP = false;
                 }
             }
-            if (dict.ContainsKey("DESC_INDICATION_" + Elevat)) {
+            if (ipc != null && dict.ContainsKey("DESC_INDICATION_" + Elevat)) {
                 if (dict["DESC_INDICATION_" + Elevat] == "1") {
                     ipc.litAscDescIndDOWN = true;
                 }
@@ -536,7 +538,7 @@ public class XMLParser : MonoBehaviour {
                             errorLog.Flush();
                             errorTimeMovingOnOpenDoor = Time.time;
                         }
-                        if (positionCabinDoor > 0 && floor * 2 - height> 0.01 && Time.time - errorTimeEntranceDoor > 10) {
+                        if (positionCabinDoor > 0 && Mathf.Abs(floor * 2 - height) > 0.01 && Time.time - errorTimeEntranceDoor > 10) {
                             GameObject.Find("Engine_" + Elevat).GetComponent<EngineController>().enableAlarm();
                             stats.alarm = true;
                             errorLog.WriteLine("ELEVATOR " + Elevat + " SAFETY ALARM: Entrance door on floor " + floor + " was NOT fully closed!");
@@ -581,7 +583,7 @@ public class XMLParser : MonoBehaviour {
                     }
                 }
                 //ActiveFloorButtons
-                if (dict.ContainsKey("KEY_FLOOR_" + Elevat + "_" + floor)) {
+                if (ipc != null && dict.ContainsKey("KEY_FLOOR_" + Elevat + "_" + floor)) {
                     if (dict["KEY_FLOOR_" + Elevat + "_" + floor] == "1" && ipc.lit.Count > floor) {
                         ipc.lit[floor] = true;
                     }
@@ -590,7 +592,7 @@ public class XMLParser : MonoBehaviour {
                     }
                 }
                 //KEY_OPEN_DOORS_x KEY_CLOSE_DOORS_x
-                if (dict.ContainsKey("KEY_OPEN_DOORS_" + Elevat)) {
+                if (ipc != null && dict.ContainsKey("KEY_OPEN_DOORS_" + Elevat)) {
                     if (dict["KEY_OPEN_DOORS_" + Elevat] == "1") {
                         ipc.litOpen = true;
                     }
@@ -598,7 +600,7 @@ public class XMLParser : MonoBehaviour {
                         ipc.litOpen = false;
                     }
                 }
-                if (dict.ContainsKey("KEY_OPEN_DOORS_" + Elevat)) {
+                if (ipc != null && dict.ContainsKey("KEY_OPEN_DOORS_" + Elevat)) {
                     if (dict["KEY_OPEN_DOORS_" + Elevat] == "1") {
                         ipc.litOpen = true;
                     }
@@ -606,7 +608,7 @@ public class XMLParser : MonoBehaviour {
                         ipc.litOpen = false;
                     }
                 }
-                if (dict.ContainsKey("KEY_CLOSE_DOORS_" + Elevat)) {
+                if (ipc != null && dict.ContainsKey("KEY_CLOSE_DOORS_" + Elevat)) {
                     if (dict["KEY_CLOSE_DOORS_" + Elevat] == "1") {
                         ipc.litClose = true;
                     }
@@ -614,7 +616,7 @@ public class XMLParser : MonoBehaviour {
                         ipc.litClose = false;
                     }
                 }
-                if (dict.ContainsKey("KEY_HIGH_PRIORITY_" + Elevat)) {
+                if (ipc != null && dict.ContainsKey("KEY_HIGH_PRIORITY_" + Elevat)) {
                     if (dict["KEY_HIGH_PRIORITY_" + Elevat] == "1") {
                         ipc.litHighPrio = true;
                     }
@@ -622,7 +624,7 @@ public class XMLParser : MonoBehaviour {
                         ipc.litHighPrio = false;
                     }
                 }
-                if (dict.ContainsKey("OVERLOAD_INDICATION_" + Elevat)) {
+                if (ipc != null && dict.ContainsKey("OVERLOAD_INDICATION_" + Elevat)) {
                     if (dict["OVERLOAD_INDICATION_" + Elevat] == "1") {
                         ipc.litOverload = true;
                     }

@@ -36,6 +36,7 @@ public class TCPClient : MonoBehaviour
     private NetworkStream stream;
     private StreamWriter write;
     private StreamReader read;
+    private System.Threading.Tasks.Task<string> readLine;
     private bool timer_running = false;
     private string received_tcpString;
     private Dictionary<string, string> xmlReturn;
@@ -242,9 +243,14 @@ public class TCPClient : MonoBehaviour
         {
             if (state == TCP_State.Connected)
             {
-                if (stream.DataAvailable)
+                if (readLine == null)
                 {
-                    data = read.ReadLine();
+                    readLine = read.ReadLineAsync();
+                }
+                if (readLine.IsCompleted)
+                {
+                    data = readLine.Result ?? "";
+                    readLine = null;
                     return data;
                 }
                 else
@@ -292,6 +298,7 @@ public class TCPClient : MonoBehaviour
     public void resetClient()
     {
         running = false;
+        readLine = null;
         client.Close();
         client = new TcpClient();
         m_xml_parser.numberOfElevators = 0;
