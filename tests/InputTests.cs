@@ -24,6 +24,17 @@ public class InputTests {
     }
 
     [Fact]
+    public void ClickPassesThroughObjectsOutsideTheLayerMask() {
+        using var sim = Started();
+        Vector3 key = Find("OuterPanel_0_1/FIRE").transform.position;
+        GameObject glass = new GameObject("Glass") { layer = 9 };
+        glass.AddComponent<BoxCollider>();
+        glass.transform.position = Vector3.Lerp(key, Find("Main Camera").transform.position, 0.5f);
+        sim.Do("click Button_CLOSE", "click OuterPanel_0_1/FIRE");
+        Assert.Equal(new[] { "911 0 1" }, sim.Sent());
+    }
+
+    [Fact]
     public void FireSendsNineElevenAndPullsTheLever() {
         using var sim = Started();
         sim.Do("click Button_CLOSE", "click OuterPanel_0_1/FIRE");

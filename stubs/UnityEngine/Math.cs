@@ -114,6 +114,7 @@ namespace UnityEngine {
 
     public static class Mathf {
         public const float PI = (float)Math.PI;
+        public const float Infinity = float.PositiveInfinity;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;

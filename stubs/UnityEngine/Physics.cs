@@ -72,10 +72,10 @@ namespace UnityEngine {
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) =>
             Raycast(new Ray(origin, direction), out hitInfo, maxDistance);
 
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) {
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask = ~0) {
             hitInfo = default;
             float best = float.PositiveInfinity;
-            foreach (Collider c in Colliders()) {
+            foreach (Collider c in Colliders().Where(c => (layerMask & 1 << c.gameObject.layer) != 0)) {
                 var (min, max) = c.Bounds();
                 float enter = 0, exit = float.PositiveInfinity;
                 for (int i = 0; i < 3 && enter <= exit; i++) {

@@ -40,7 +40,7 @@ public class MouseController : MonoBehaviour {
         targetPos.x = Mathf.Clamp(targetPos.x, minX, maxX);
         gameObject.transform.position = Vector3.Lerp(gameObject.transform.position, targetPos, Time.deltaTime*5);
         RaycastHit hit;
-        if (!menu && Input.GetMouseButtonDown(0) && Physics.Raycast(mainCam.ScreenPointToRay(Input.mousePosition), out hit, (int)layerMask)) {
+        if (!menu && Input.GetMouseButtonDown(0) && Physics.Raycast(mainCam.ScreenPointToRay(Input.mousePosition), out hit, Mathf.Infinity, layerMask)) {
             if (hit.collider.name.Contains("Avatar")) {
                 hit.collider.transform.parent.GetComponent<PassengerController>().Control(true);
             }
