@@ -33,12 +33,15 @@ public static class Commands {
             rest = parts.Length > 1 ? parts[1] : "";
         }
         if (words[0] == "key") {
-            int frames = rest == "" ? 1 : Math.Max(1, (int)Math.Round(float.Parse(rest, ivc) / Time.deltaTime));
-            held[Enum.Parse<KeyCode>(name)] = frames;
+            float seconds = 0;
+            if (!Enum.TryParse(name, out KeyCode key) || rest != "" && !float.TryParse(rest, NumberStyles.Float, ivc, out seconds))
+                Console.WriteLine("no key " + name + " or seconds " + rest);
+            else held[key] = Math.Max(1, (int)Math.Round(seconds / Time.deltaTime));
             return;
         }
         if (words[0] == "scroll") {
-            Input.Scroll(float.Parse(name, ivc));
+            if (float.TryParse(name, NumberStyles.Float, ivc, out float amount)) Input.Scroll(amount);
+            else Console.WriteLine("no amount " + name);
             return;
         }
         GameObject target = GameObject.Find(name);
@@ -58,13 +61,16 @@ public static class Commands {
                 }
                 break;
             case "type":
-                InputField field = target.GetComponent<InputField>();
-                field.text = rest;
-                field.onEndEdit.Invoke(rest);
+                if (target.GetComponent<InputField>() is InputField field) {
+                    field.text = rest;
+                    field.onEndEdit.Invoke(rest);
+                } else Console.WriteLine("no input field " + name);
                 break;
             case "set":
-                if (target.GetComponent<Slider>() is Slider slider) slider.value = float.Parse(rest, ivc);
-                else target.GetComponent<Dropdown>().value = int.Parse(rest, ivc);
+                if (!float.TryParse(rest, NumberStyles.Float, ivc, out float value)) Console.WriteLine("no value " + rest);
+                else if (target.GetComponent<Slider>() is Slider slider) slider.value = value;
+                else if (target.GetComponent<Dropdown>() is Dropdown dropdown) dropdown.value = (int)value;
+                else Console.WriteLine("no slider or dropdown " + name);
                 break;
             case "show":
                 Show(target.transform, name);

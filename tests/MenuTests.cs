@@ -66,6 +66,15 @@ public class MenuTests {
     }
 
     [Fact]
+    public void CommandsThatMissTheirObjectOrValueAreRefusedAndTheHostGoesOn() {
+        using var sim = new Sim();
+        sim.Frames(2);
+        sim.Do("type Button_START 127.0.0.2", "set Button_START 3", "set Slider_PROBABILITY high", "key Shift", "key W soon", "scroll up", "click Button_SETUP");
+        Assert.NotNull(Find("Menu_IPSetup"));
+        Assert.Equal(50, sim.Find<XMLParser>("TCPClient").probability);
+    }
+
+    [Fact]
     public void ConnectionLogKeepsSixLines() {
         using var sim = new Sim();
         sim.Frames(2);
