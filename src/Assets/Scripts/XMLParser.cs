@@ -213,7 +213,7 @@ public class XMLParser : MonoBehaviour {
             Boolean firstEntrance = true;
             Int32 ArrowDOWN = 0;
             Int32 ArrowUP = 0;
-            GameObject basePlatesObject = (GameObject)Instantiate(basePlates, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+            GameObject basePlatesObject = Instantiate(basePlates, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
             basePlatesObject.name = "Base_Plates_" + Elevat.ToString();
             basePlatesObject.transform.parent = BUILDING;
             for (Int32 floor = 0; floor < numberOfFloors; floor++) {
@@ -228,8 +228,8 @@ public class XMLParser : MonoBehaviour {
                 GameObject miscPrefab;
                 GameObject newDoor;
                 if (floor < numberOfFloors - 1) {
-                    stairsLeftPrefab = (GameObject)Instantiate(leftStairs, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
-                    stairsRightPrefab = (GameObject)Instantiate(rightStairs, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    stairsLeftPrefab = Instantiate(leftStairs, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    stairsRightPrefab = Instantiate(rightStairs, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                     stairsLeftPrefab.name = "StairsLeft_" + Elevat.ToString() + "_" + floor.ToString();
                     stairsLeftPrefab.transform.parent = BUILDING;
                     stairsRightPrefab.name = "StairsRight_" + Elevat.ToString() + "_" + floor.ToString();
@@ -238,14 +238,14 @@ public class XMLParser : MonoBehaviour {
 
                 //Left part of the floor
                 if (!EntranceLeftAtFloor[Elevat].Contains(floor)) {
-                    shaftPrefab = (GameObject)Instantiate(leftShaft, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    shaftPrefab = Instantiate(leftShaft, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                 } else {
-                    shaftPrefab = (GameObject)Instantiate(leftShaftDoor, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
-                    newDoor = (GameObject)Instantiate(outerDoorLeft, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    shaftPrefab = Instantiate(leftShaftDoor, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    newDoor = Instantiate(outerDoorLeft, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                     newDoor.name = "OuterDoor_" + Elevat.ToString() + "_" + floor.ToString();
                     newDoor.transform.parent = BUILDING;
 
-                    newPanel = (GameObject)Instantiate(outerPanelLeft, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    newPanel = Instantiate(outerPanelLeft, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                     newPanel.name = "OuterPanel_" + Elevat.ToString() + "_" + floor.ToString();
                     newPanel.transform.parent = BUILDING;
                     newPanel.GetComponent<OuterPanelController>().elevator = Elevat;
@@ -268,18 +268,18 @@ public class XMLParser : MonoBehaviour {
 
                 //Right part of hte floor
                 if (!EntranceRightAtFloor[Elevat].Contains(floor)) {
-                    shaftPrefab = (GameObject)Instantiate(rightShaft, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    shaftPrefab = Instantiate(rightShaft, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                     ServiceDoorController scriptShaftDoor = shaftPrefab.GetComponentInChildren<ServiceDoorController>();
                     if (floor == numberOfFloors - 1) {
                         scriptShaftDoor.locked = false;
                     }
                 } else {
-                    shaftPrefab = (GameObject)Instantiate(rightShaftDoor, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
-                    newDoor = (GameObject)Instantiate(outerDoorRight, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    shaftPrefab = Instantiate(rightShaftDoor, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    newDoor = Instantiate(outerDoorRight, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                     newDoor.name = "OuterDoor_" + Elevat.ToString() + "_" + floor.ToString();
                     newDoor.transform.parent = BUILDING;
 
-                    newPanel = (GameObject)Instantiate(outerPanelRight, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    newPanel = Instantiate(outerPanelRight, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                     newPanel.name = "OuterPanel_" + Elevat.ToString() + "_" + floor.ToString();
                     newPanel.transform.parent = BUILDING;
                     newPanel.GetComponent<OuterPanelController>().elevator = Elevat;
@@ -304,18 +304,18 @@ public class XMLParser : MonoBehaviour {
 
                 //WALLS
                 if (Elevat == 0) {
-                    miscPrefab = (GameObject)Instantiate(LeftWall, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    miscPrefab = Instantiate(LeftWall, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                     miscPrefab.transform.parent = BUILDING;
                 }
                 if (Elevat == numberOfElevators - 1) {
-                    miscPrefab = (GameObject)Instantiate(RightWall, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    miscPrefab = Instantiate(RightWall, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                     miscPrefab.transform.parent = BUILDING;
                 }
 
                 float rand = UnityEngine.Random.value;
                 if (rand > 0.7) {
                     rand = (UnityEngine.Random.value - 0.5f);
-                    miscPrefab = (GameObject)Instantiate(plant,
+                    miscPrefab = Instantiate(plant,
                         new Vector3(2.3f - rand * 0.2f, floor * 2, Elevat * 10 - ((numberOfElevators - 1) * 5 + Mathf.Sign(rand) * 4 + rand)),
                         Quaternion.identity);
                     miscPrefab.transform.Rotate(Vector3.up, rand * 180, Space.World);
@@ -328,7 +328,7 @@ public class XMLParser : MonoBehaviour {
                     rand = UnityEngine.Random.value * (pictures.Count - 1);
                     Int32 mat = Mathf.RoundToInt(rand);
                     Debug.Log(rand + " " + mat);
-                    GameObject _picture = (GameObject)Instantiate(picture,
+                    GameObject _picture = Instantiate(picture,
                         new Vector3(-0.875f, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5 + 2),
                         Quaternion.identity);
                     Material[] materials = _picture.GetComponent<Renderer>().materials;
@@ -343,7 +343,7 @@ public class XMLParser : MonoBehaviour {
                     rand = UnityEngine.Random.value * (pictures.Count - 1);
                     Int32 mat = Mathf.RoundToInt(rand);
                     Debug.Log(rand + " " + mat);
-                    GameObject _picture = (GameObject)Instantiate(picture,
+                    GameObject _picture = Instantiate(picture,
                         new Vector3(-0.875f, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5 - 4.5f),
                         Quaternion.identity);
                     Material[] materials = _picture.GetComponent<Renderer>().materials;
@@ -354,14 +354,14 @@ public class XMLParser : MonoBehaviour {
                 }
             }
 
-            GameObject cabinPrefab = (GameObject)Instantiate(cabin, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+            GameObject cabinPrefab = Instantiate(cabin, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
             cabinPrefab.GetComponent<CabinMover>().elevatorNumber = Elevat;
             cabinPrefab.GetComponent<CabinMover>().numberOfFloors = numberOfFloors;
             cabinPrefab.name = "Elevator_" + Elevat.ToString();
             cabinPrefab.transform.parent = ELEVATORS;
             cabinPrefab.GetComponentInChildren<UnityEngine.UI.Text>().text = Convert.ToChar(65 + Elevat).ToString();
             cabinPrefab.GetComponent<ElevatorController>().numberOfFloors = numberOfFloors;
-            GameObject counterWeightPrefab = (GameObject)Instantiate(counterWeight, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+            GameObject counterWeightPrefab = Instantiate(counterWeight, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
             counterWeightPrefab.name = "CounterWeight_" + Elevat.ToString();
             counterWeightPrefab.transform.parent = ELEVATORS;
             counterWeightPrefab.GetComponent<CounterWeightController>().numberOfFloors = numberOfFloors;
@@ -372,28 +372,28 @@ public class XMLParser : MonoBehaviour {
             lightBarrierController[1].elevator = Elevat;
             GameObject cabinDoor;
             if (hasDoorLeft[Elevat]) {
-                cabinDoor = (GameObject)Instantiate(innerDoorLeft, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                cabinDoor = Instantiate(innerDoorLeft, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                 cabinPrefab.GetComponent<ElevatorController>().doorLeft = cabinDoor;
                 if (lightBarrierController[0].side == 0) lightBarrierController[0].Activate();
                 if (lightBarrierController[1].side == 0) lightBarrierController[1].Activate();
             } else {
-                cabinDoor = (GameObject)Instantiate(NULLDoorLeft, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                cabinDoor = Instantiate(NULLDoorLeft, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
             }
             cabinDoor.transform.parent = cabinPrefab.transform;
             if (hasDoorRight[Elevat]) {
-                cabinDoor = (GameObject)Instantiate(innerDoorRight, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                cabinDoor = Instantiate(innerDoorRight, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                 cabinPrefab.GetComponent<ElevatorController>().doorRight = cabinDoor;
 
                 if (lightBarrierController[0].side == 1) lightBarrierController[0].Activate();
                 if (lightBarrierController[1].side == 1) lightBarrierController[1].Activate();
             } else {
-                cabinDoor = (GameObject)Instantiate(NULLDoorRight, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                cabinDoor = Instantiate(NULLDoorRight, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
             }
             cabinDoor.transform.parent = cabinPrefab.transform;
             cabinPrefab.GetComponent<ElevatorController>().Init();
 
             if (dict.ContainsKey("DOORLEFT_" + Elevat) || dict.ContainsKey("DOORRIGHT_" + Elevat)) {
-                GameObject panelPrefab = (GameObject)Instantiate(innerPanel, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                GameObject panelPrefab = Instantiate(innerPanel, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                 panelPrefab.transform.parent = cabinPrefab.transform;
                 panelPrefab.name = "InnerPanel_" + Elevat.ToString();
                 InnerPanelController ipc = panelPrefab.GetComponent<InnerPanelController>();
@@ -410,12 +410,12 @@ public class XMLParser : MonoBehaviour {
             elevators.Add(cabinPrefab);
             counterWeights.Add(counterWeightPrefab);
 
-            GameObject engine = (GameObject)Instantiate(Engine, new Vector3(0, numberOfFloors * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+            GameObject engine = Instantiate(Engine, new Vector3(0, numberOfFloors * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
             engine.name = "Engine_" + Elevat.ToString();
             engine.transform.parent = BUILDING;
             engine.GetComponent<EngineController>().cabin = cabinPrefab;
             if (Elevat == numberOfElevators - 1) {
-                GameObject _soltebex = (GameObject)Instantiate(soltebex, new Vector3(0, numberOfFloors * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                GameObject _soltebex = Instantiate(soltebex, new Vector3(0, numberOfFloors * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                 _soltebex.name = "soltebex";
                 _soltebex.transform.parent = BUILDING;
             }
@@ -669,7 +669,7 @@ public class XMLParser : MonoBehaviour {
 
         //on which side does the passenger enter?
         if (EntranceLeftAtFloor[elevatorNumber].Contains(startingFloor)) {
-            GameObject _passenger = (GameObject)Instantiate(passenger,
+            GameObject _passenger = Instantiate(passenger,
                 new Vector3(-1.5f, startingFloor * 2 - 0.925f, elevatorNumber * 10 - (numberOfElevators - 1) * 5 - 1.5f),
                 Quaternion.identity);
 
@@ -696,7 +696,7 @@ public class XMLParser : MonoBehaviour {
 
         if (EntranceRightAtFloor[elevatorNumber].Contains(startingFloor)) {
 
-            GameObject _passenger = (GameObject)Instantiate(passenger,
+            GameObject _passenger = Instantiate(passenger,
                 new Vector3(-1.5f, startingFloor * 2 - 0.925f, elevatorNumber * 10 - (numberOfElevators - 1) * 5 + 1.5f),
                 Quaternion.identity);
 
@@ -761,7 +761,7 @@ public class XMLParser : MonoBehaviour {
             return;
         }
 
-        GameObject _passenger = (GameObject)Instantiate(passenger,
+        GameObject _passenger = Instantiate(passenger,
             new Vector3(0, -0.925f + floor * 2, 0 - (numberOfElevators - 1) * 5 - 2.5f),
             Quaternion.identity);
 
@@ -856,8 +856,8 @@ public class XMLParser : MonoBehaviour {
                 GameObject miscPrefab;
                 GameObject newDoor;
                 if (floor < numberOfFloors - 1) {
-                    stairsLeftPrefab = (GameObject)Instantiate(leftStairs, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
-                    stairsRightPrefab = (GameObject)Instantiate(rightStairs, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    stairsLeftPrefab = Instantiate(leftStairs, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    stairsRightPrefab = Instantiate(rightStairs, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                     stairsLeftPrefab.name = "StairsLeft_" + Elevat.ToString() + "_" + floor.ToString();
                     stairsLeftPrefab.transform.parent = BUILDING;
                     stairsRightPrefab.name = "StairsRight_" + Elevat.ToString() + "_" + floor.ToString();
@@ -866,14 +866,14 @@ public class XMLParser : MonoBehaviour {
 
                 //Left part of the floor
                 if (!EntranceLeftAtFloor[Elevat].Contains(floor)) {
-                    shaftPrefab = (GameObject)Instantiate(leftShaft, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    shaftPrefab = Instantiate(leftShaft, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                 } else {
-                    shaftPrefab = (GameObject)Instantiate(leftShaftDoor, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
-                    newDoor = (GameObject)Instantiate(outerDoorLeft, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    shaftPrefab = Instantiate(leftShaftDoor, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    newDoor = Instantiate(outerDoorLeft, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                     newDoor.name = "OuterDoor_" + Elevat.ToString() + "_" + floor.ToString();
                     newDoor.transform.parent = BUILDING;
 
-                    newPanel = (GameObject)Instantiate(outerPanelLeft, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    newPanel = Instantiate(outerPanelLeft, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                     newPanel.name = "OuterPanel_" + Elevat.ToString() + "_" + floor.ToString();
                     newPanel.transform.parent = BUILDING;
                     newPanel.GetComponent<OuterPanelController>().elevator = Elevat;
@@ -896,14 +896,14 @@ public class XMLParser : MonoBehaviour {
 
                 //Right part of hte floor
                 if (!EntranceRightAtFloor[Elevat].Contains(floor)) {
-                    shaftPrefab = (GameObject)Instantiate(rightShaft, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    shaftPrefab = Instantiate(rightShaft, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                 } else {
-                    shaftPrefab = (GameObject)Instantiate(rightShaftDoor, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
-                    newDoor = (GameObject)Instantiate(outerDoorRight, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    shaftPrefab = Instantiate(rightShaftDoor, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    newDoor = Instantiate(outerDoorRight, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                     newDoor.name = "OuterDoor_" + Elevat.ToString() + "_" + floor.ToString();
                     newDoor.transform.parent = BUILDING;
 
-                    newPanel = (GameObject)Instantiate(outerPanelRight, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    newPanel = Instantiate(outerPanelRight, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                     newPanel.name = "OuterPanel_" + Elevat.ToString() + "_" + floor.ToString();
                     newPanel.transform.parent = BUILDING;
                     newPanel.GetComponent<OuterPanelController>().elevator = Elevat;
@@ -923,18 +923,18 @@ public class XMLParser : MonoBehaviour {
 
                 //WALLS
                 if (Elevat == 0) {
-                    miscPrefab = (GameObject)Instantiate(LeftWall, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    miscPrefab = Instantiate(LeftWall, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                     miscPrefab.transform.parent = BUILDING;
                 }
                 if (Elevat == numberOfElevators - 1) {
-                    miscPrefab = (GameObject)Instantiate(RightWall, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                    miscPrefab = Instantiate(RightWall, new Vector3(0, floor * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                     miscPrefab.transform.parent = BUILDING;
                 }
 
                 float rand = UnityEngine.Random.value;
                 if (rand > 0.7) {
                     rand = (UnityEngine.Random.value - 0.5f);
-                    miscPrefab = (GameObject)Instantiate(plant,
+                    miscPrefab = Instantiate(plant,
                         new Vector3(2.3f - rand * 0.2f, floor * 2, Elevat * 10 - ((numberOfElevators - 1) * 5 + Mathf.Sign(rand) * 4 + rand)),
                         Quaternion.identity);
                     miscPrefab.transform.Rotate(Vector3.up, rand * 180, Space.World);
@@ -942,14 +942,14 @@ public class XMLParser : MonoBehaviour {
                 }
             }
 
-            GameObject cabinPrefab = (GameObject)Instantiate(cabin, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+            GameObject cabinPrefab = Instantiate(cabin, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
             cabinPrefab.GetComponent<CabinMover>().elevatorNumber = Elevat;
             cabinPrefab.GetComponent<CabinMover>().numberOfFloors = numberOfFloors;
             cabinPrefab.name = "Elevator_" + Elevat.ToString();
             cabinPrefab.transform.parent = ELEVATORS;
             cabinPrefab.GetComponentInChildren<UnityEngine.UI.Text>().text = Convert.ToChar(65 + Elevat).ToString();
             cabinPrefab.GetComponent<ElevatorController>().numberOfFloors = numberOfFloors;
-            GameObject counterWeightPrefab = (GameObject)Instantiate(counterWeight, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+            GameObject counterWeightPrefab = Instantiate(counterWeight, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
             counterWeightPrefab.name = "CounterWeight_" + Elevat.ToString();
             counterWeightPrefab.transform.parent = ELEVATORS;
             counterWeightPrefab.GetComponent<CounterWeightController>().numberOfFloors = numberOfFloors;
@@ -960,28 +960,28 @@ public class XMLParser : MonoBehaviour {
             lightBarrierController[1].elevator = Elevat;
             GameObject cabinDoor;
             if (hasDoorLeft[Elevat]) {
-                cabinDoor = (GameObject)Instantiate(innerDoorLeft, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                cabinDoor = Instantiate(innerDoorLeft, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                 cabinPrefab.GetComponent<ElevatorController>().doorLeft = cabinDoor;
                 if (lightBarrierController[0].side == 0) lightBarrierController[0].Activate();
                 if (lightBarrierController[1].side == 0) lightBarrierController[1].Activate();
             } else {
-                cabinDoor = (GameObject)Instantiate(NULLDoorLeft, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                cabinDoor = Instantiate(NULLDoorLeft, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
             }
             cabinDoor.transform.parent = cabinPrefab.transform;
             if (hasDoorRight[Elevat]) {
-                cabinDoor = (GameObject)Instantiate(innerDoorRight, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                cabinDoor = Instantiate(innerDoorRight, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                 cabinPrefab.GetComponent<ElevatorController>().doorRight = cabinDoor;
 
                 if (lightBarrierController[0].side == 1) lightBarrierController[0].Activate();
                 if (lightBarrierController[1].side == 1) lightBarrierController[1].Activate();
             } else {
-                cabinDoor = (GameObject)Instantiate(NULLDoorRight, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                cabinDoor = Instantiate(NULLDoorRight, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
             }
             cabinDoor.transform.parent = cabinPrefab.transform;
             cabinPrefab.GetComponent<ElevatorController>().Init();
 
             if (dict.ContainsKey("DOORLEFT_" + Elevat) || dict.ContainsKey("DOORRIGHT_" + Elevat)) {
-                GameObject panelPrefab = (GameObject)Instantiate(innerPanel, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+                GameObject panelPrefab = Instantiate(innerPanel, new Vector3(0, 0, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
                 panelPrefab.transform.parent = cabinPrefab.transform;
                 panelPrefab.name = "InnerPanel_" + Elevat.ToString();
                 InnerPanelController ipc = panelPrefab.GetComponent<InnerPanelController>();
@@ -996,7 +996,7 @@ public class XMLParser : MonoBehaviour {
             elevators.Add(cabinPrefab);
             counterWeights.Add(counterWeightPrefab);
 
-            GameObject engine = (GameObject)Instantiate(Engine, new Vector3(0, numberOfFloors * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
+            GameObject engine = Instantiate(Engine, new Vector3(0, numberOfFloors * 2, Elevat * 10 - (numberOfElevators - 1) * 5), Quaternion.identity);
             engine.name = "Engine_" + Elevat.ToString();
             engine.transform.parent = BUILDING;
             engine.GetComponent<EngineController>().cabin = cabinPrefab;
