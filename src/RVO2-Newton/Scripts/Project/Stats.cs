@@ -88,7 +88,7 @@ public class Stats : MonoBehaviour
         else
         {
             //This code will break if you set your m_refreshTime to 0, which makes no sense.
-            m_lastFramerate = (float)m_frameCounter / m_timeCounter;
+            m_lastFramerate = m_frameCounter / m_timeCounter;
             m_frameCounter = 0;
             m_timeCounter = 0.0f;
         }
@@ -112,7 +112,7 @@ public class Stats : MonoBehaviour
         delivered.text = PassengersDeliverd.ToString();
         if (PassengersTotal > 0)
         {
-            Percentage = (int) (((float)PassengersDeliverd / (float)PassengersTotal) * 100f);
+            Percentage = (int) (((float)PassengersDeliverd / PassengersTotal) * 100f);
         }
         else
         {
@@ -122,7 +122,7 @@ public class Stats : MonoBehaviour
 
         if (PassengersDeliverd > 0)
         {
-            MeanDeliveryTime = DeliveryTimeTotal / (float)PassengersDeliverd;
+            MeanDeliveryTime = DeliveryTimeTotal / PassengersDeliverd;
             meanDeliveryTime.text = MeanDeliveryTime.ToString("F1") + " sec";
         }
         else

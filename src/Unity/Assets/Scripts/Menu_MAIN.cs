@@ -22,7 +22,7 @@ public class Menu_MAIN : MonoBehaviour {
             }
         }
         if (PlayerPrefs.HasKey("probability")) {
-            gameObject.GetComponentInChildren<Slider>().value = (float) PlayerPrefs.GetInt("probability");
+            gameObject.GetComponentInChildren<Slider>().value = PlayerPrefs.GetInt("probability");
         }
         client = GameObject.Find("TCPClient").GetComponent<TCPClient>();
     }
