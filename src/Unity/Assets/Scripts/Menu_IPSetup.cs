@@ -14,8 +14,7 @@ public class Menu_IPSetup : MonoBehaviour {
     void Awake() {
         if (PlayerPrefs.HasKey("ip")) {
             ip.text = PlayerPrefs.GetString("ip");
-            IPAddress dummpy;
-            if(!IPAddress.TryParse(ip.text, out dummpy)) {
+            if(!IPAddress.TryParse(ip.text, out _)) {
                 ip.text = "127.0.0.1";
             }
             GameObject.Find("TCPClient").GetComponent<TCPClient>().setIP(ip.text);
@@ -35,8 +34,7 @@ public class Menu_IPSetup : MonoBehaviour {
 	}
 
     public void ipChanged(string IP) {
-        IPAddress dummpy;
-        if (!IPAddress.TryParse(IP, out dummpy)) {
+        if (!IPAddress.TryParse(IP, out _)) {
             IP = "127.0.0.1";
         }
         PlayerPrefs.SetString("ip", IP);
@@ -46,9 +44,8 @@ public class Menu_IPSetup : MonoBehaviour {
     }
 
     public void portChanged(string p_port){
-        int dummpy;
         int portNumber;
-        if (!(int.TryParse(p_port, out dummpy))) {
+        if (!(int.TryParse(p_port, out _))) {
             portNumber = 10815;
         } else {
             portNumber = int.Parse(p_port);
