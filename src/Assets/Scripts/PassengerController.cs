@@ -10,7 +10,7 @@ public class PassengerController : MonoBehaviour
 	float turning;
 	GUIStyle style;
 	GameObject[] outerPanels;
-	GameObject myOuterPanel, myInnerPanel, myStartingShaft, myDestinationShaft, myStartDoor, myDestiantionDoor;
+	GameObject myOuterPanel, myInnerPanel, myStartingShaft, myDestinationShaft, myStartDoor, myDestinationDoor;
 
 
 	public Transform fpvMount;
@@ -300,8 +300,8 @@ public class PassengerController : MonoBehaviour
 						if (!anim.IsInTransition(0) && !anim.GetCurrentAnimatorStateInfo(0).IsName("Blend Tree 0"))
 							anim.SetTrigger("go");
 
-						if (myDestiantionDoor == null)
-							myDestiantionDoor = GameObject.Find("OuterDoor_" + ELEVATORTOUSE + "_" + DESTINATIONFLOOR);
+						if (myDestinationDoor == null)
+							myDestinationDoor = GameObject.Find("OuterDoor_" + ELEVATORTOUSE + "_" + DESTINATIONFLOOR);
 
 						stateEntry = false;
 					}
@@ -309,7 +309,7 @@ public class PassengerController : MonoBehaviour
 						if (goToPos(walkList[0], DIRECTION.FORWARD, true))
 							walkList.Clear();
 
-					if (myOuterPanel.GetComponent<OuterPanelController>().elevatorPosition == DESTINATIONFLOOR && myDestiantionDoor.GetComponent<DoorController>().GetPos() > 0.9f)
+					if (myOuterPanel.GetComponent<OuterPanelController>().elevatorPosition == DESTINATIONFLOOR && myDestinationDoor.GetComponent<DoorController>().GetPos() > 0.9f)
 					{
 						myState = STATE.LEAVEELEVATOR;
 						stateEntry = true;
