@@ -431,12 +431,12 @@ public class XMLParser : MonoBehaviour {
             }
         }
 
-        MouseController rcc = Camera.main.GetComponent<MouseController>();
-        if (rcc != null) {
-            rcc.maxZ = numberOfElevators / 2f * 10;
-            rcc.minZ = -rcc.maxZ;
-            rcc.maxY = (numberOfFloors + 1) * 2 - 1;
-            rcc.minY = 0.8F;
+        MouseController mc = Camera.main.GetComponent<MouseController>();
+        if (mc != null) {
+            mc.maxZ = numberOfElevators / 2f * 10;
+            mc.minZ = -mc.maxZ;
+            mc.maxY = (numberOfFloors + 1) * 2 - 1;
+            mc.minY = 0.8F;
         }
     }
 
