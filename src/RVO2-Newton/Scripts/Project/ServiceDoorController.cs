@@ -9,7 +9,6 @@ public class ServiceDoorController : MonoBehaviour
 
     private float targetAngle;
 
-    private GameObject stats_obj;
     private Stats stats;
 
     public List<string> lockedMessages;
@@ -18,8 +17,7 @@ public class ServiceDoorController : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        stats_obj = GameObject.Find("Stats");
-        stats = stats_obj.GetComponent<Stats>();
+        stats = GameObject.Find("Stats").GetComponent<Stats>();
     }
 
     // Update is called once per frame
