@@ -279,12 +279,12 @@ public class TCPClient : MonoBehaviour
 
             var client_ = (TcpClient)ar.AsyncState;
             client_.EndConnect(ar);
-            m_state = TCP_State.Connected;
             client_.NoDelay = true;
 
             stream = client_.GetStream();
             write = new StreamWriter(stream);
             read = new StreamReader(stream);
+            m_state = TCP_State.Connected;
 
             connectDone.Set();
         }
