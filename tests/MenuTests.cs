@@ -41,9 +41,12 @@ public class MenuTests {
     public void QuitSendsTwoAndEnds(string command) {
         using var sim = new Sim();
         sim.Accept();
-        sim.Do(command);
+        sim.Send(Sim.Setup);
+        Commands.Apply(command);
+        sim.Frames(1);
         Assert.True(Host.HasQuit);
-        Assert.Equal("2 0 0", sim.Sent().First());
+        Assert.Equal(new[] { "2 0 0" }, sim.Sent());
+        Assert.NotNull(Find("Elevator_0"));
     }
 
     [Fact]

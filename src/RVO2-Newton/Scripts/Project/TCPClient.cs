@@ -453,6 +453,7 @@ public class TCPClient : MonoBehaviour
 
     private void OnApplicationQuit()
     {
+        if (!client.Connected) return;
         TCP_Send("<CLIENT><ACTIONTYPE>2</ACTIONTYPE><INFO1>0</INFO1><INFO2>0</INFO2></CLIENT>\n");
         System.Threading.Thread.Sleep(1000);
         client.Close();
