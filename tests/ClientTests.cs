@@ -26,6 +26,21 @@ public class ClientTests {
     }
 
     [Fact]
+    public void AStoredPortOutOfRangeIsRetriedOnceThePortIsSetUp() {
+        using var sim = new Sim();
+        File.WriteAllText("playerprefs.txt", "int\tport\t70000\nint\tPerformance\t1");
+        Scene.Build();
+        sim.Frames(2);
+        sim.Do("click Button_SETUP", "type InputField_PORT " + sim.Port);
+        TCPClient client = sim.Find<TCPClient>("TCPClient");
+        for (int i = 0; i < 50 && client.state != TCPClient.TCP_State.Connected; i++) {
+            sim.Frames(1);
+            Thread.Sleep(5);
+        }
+        Assert.Equal(TCPClient.TCP_State.Connected, client.state);
+    }
+
+    [Fact]
     public void SetupBuildsTheBuilding() {
         using var sim = new Sim();
         sim.Accept();

@@ -234,6 +234,7 @@ public class TCPClient : MonoBehaviour
         }
         catch (System.Exception)
         {
+            m_state = TCP_State.Disconnected;
         }
     }
 
