@@ -34,12 +34,13 @@ public class PassengerTests {
     }
 
     [Fact]
-    public void PassengerCrossingTheRightCabinDoorBlocksAndClearsItsLightBarrier() {
+    public void PassengerCrossingTheRightCabinDoorBlocksAndClearsItsLightBarrierAndLoadsItsWeight() {
         using var sim = new Sim();
         sim.Accept();
-        sim.Send(Sim.Setup.Replace("<DOORRIGHT_0>0", "<DOORRIGHT_0>1").Replace("<SIDE_0_0>0", "<SIDE_0_0>1"), AddPassenger(0, 2, 1), Sim.Update(2000, 0, OpenAtGround));
+        sim.Send(Sim.Setup.Replace("<DOORRIGHT_0>0", "<DOORRIGHT_0>1").Replace("<SIDE_0_0>0", "<SIDE_0_0>1"), AddPassenger(0, 2, 1).Replace("<WEIGHT>80", "<WEIGHT>120"), Sim.Update(2000, 0, OpenAtGround));
         sim.Seconds(12);
         Assert.Equal(new[] { "400 0 1", "401 0 1" }, sim.Sent().Where(m => m.StartsWith("40")));
+        Assert.Contains("300 0 120", sim.Sent());
     }
 
     [Fact]

@@ -701,8 +701,8 @@ public class XMLParser : MonoBehaviour {
                 Quaternion.identity);
 
 
-            weight = Mathf.Clamp(weight, 70, 90);
-            _passenger.transform.localScale *= (1 + (weight - 90) / 200);
+            float scaleWeight = Mathf.Clamp(weight, 70, 90);
+            _passenger.transform.localScale *= (1 + (scaleWeight - 90) / 200);
 
             PassengerController controller = _passenger.GetComponent<PassengerController>();
             controller.ACTIVATIONTIME = activationTime;
