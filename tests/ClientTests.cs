@@ -12,7 +12,7 @@ public class ClientTests {
         TCPClient client = sim.Find<TCPClient>("TCPClient");
         Text log = client.UI_ipsetup.GetComponent<Menu_IPSetup>().log;
         Assert.Equal("Connecting to: 127.0.0.1\n", log.text);
-        sim.Send("<SERVER><MESSAGE>ARE_YOU_THERE</MESSAGE></SERVER>", Sim.Setup, Sim.Update(100, 0));
+        sim.Send("<SERVER><MESSAGE>ARE_YOU_THERE</MESSAGE></SERVER>", Sim.Setup, Sim.Update(100, 2));
         Assert.Contains("<CLIENT><MESSAGE>YES_I_AM</MESSAGE></CLIENT>", sim.Sent());
         sim.Seconds(99);
         Assert.NotNull(Find("Elevator_0"));
@@ -23,6 +23,8 @@ public class ClientTests {
         sim.Accept();
         Assert.Equal(TCPClient.TCP_State.Connected, client.state);
         Assert.EndsWith("Connecting to: 127.0.0.1\n", log.text);
+        sim.Send(Sim.Setup, Sim.Update(100, 0, "<CABINDOOR_OPENING_0_L>1</CABINDOOR_OPENING_0_L>"));
+        Assert.False(sim.Find<Image>("Stats/Alarm").enabled);
     }
 
     [Fact]

@@ -160,6 +160,7 @@ public class XMLParser : MonoBehaviour {
         ipcs.Clear();
         EntranceLeftAtFloor.Clear();
         EntranceRightAtFloor.Clear();
+        lastElevatorPositions.Clear();
 
         numberOfFloors = Int32.Parse(dict["NUMFLOORS"], ivc);
         numberOfElevators = Int32.Parse(dict["NUMELEVATORS"], ivc);
