@@ -86,17 +86,19 @@ public class MenuTests {
         Assert.Equal("line 4\nline 5\nline 6\nline 7\nline 8\nline 9\n", menu.log.text);
     }
 
-    [Fact]
-    public void MuteRandomizeProbabilityAndQualityAreKept() {
+    [Theory]
+    [InlineData(4, "Very High")]
+    [InlineData(0, "Very Low")]
+    public void MuteRandomizeProbabilityAndQualityAreKept(int level, string quality) {
         using var sim = new Sim();
         sim.Accept();
-        sim.Do("click Button_MUTE", "click Button_MUTE", "click Toggle_RANDOMIZE", "set Slider_PROBABILITY 30", "set Dropdown_QUALITY 4");
+        sim.Do("click Button_MUTE", "click Button_MUTE", "click Toggle_RANDOMIZE", "set Slider_PROBABILITY 30", "set Dropdown_QUALITY " + level);
         XMLParser xml = sim.Find<XMLParser>("TCPClient");
         Assert.Equal((true, 30), (xml.randomizePassangers, xml.probability));
         Assert.Equal(("Sound Off", true), (sim.Find<Image>("Button_MUTE/Image").sprite.name, AudioListener.pause));
-        Assert.Equal((4, "Very High"), (QualitySettings.level, sim.Find<Text>("Stats/Quality").text));
+        Assert.Equal((level, quality), (QualitySettings.level, sim.Find<Text>("Stats/Quality").text));
         sim.Do("key Escape");
-        QualitySettings.SetQualityLevel(0, true);
+        QualitySettings.SetQualityLevel(2, true);
         AudioListener.pause = false;
         Scene.Build();
         sim.Frames(2);
@@ -104,6 +106,6 @@ public class MenuTests {
         Assert.Equal((true, 30), (xml.randomizePassangers, xml.probability));
         Assert.True(sim.Find<Toggle>("Toggle_RANDOMIZE").isOn);
         Assert.Equal(("Sound Off", true), (sim.Find<Image>("Button_MUTE/Image").sprite.name, AudioListener.pause));
-        Assert.Equal((4, 4), (QualitySettings.level, sim.Find<Dropdown>("Dropdown_QUALITY").value));
+        Assert.Equal((level, level, quality), (QualitySettings.level, sim.Find<Dropdown>("Dropdown_QUALITY").value, sim.Find<Text>("Stats/Quality").text));
     }
 }

@@ -45,7 +45,7 @@ public class Stats : MonoBehaviour
     void Start()
     {
         performance = PlayerPrefs.GetInt("Performance", -1);
-        if (performance > 0)
+        if (performance >= 0)
         {
             tcp.TESTMODE = false;
             QualitySettings.SetQualityLevel(performance, true);
