@@ -34,6 +34,22 @@ public class PassengerTests {
     }
 
     [Fact]
+    public void PassengerArrivingBeforeItReachedItsPlaceInTheCabinLeavesByTheWaitingPlace() {
+        using var sim = new Sim();
+        sim.Accept();
+        sim.Send(Sim.Setup, AddPassenger(0, 2, 1), Sim.Update(2000, 0, OpenAtGround + "<ENTRANCEDOOR_OPENING_0_2>1</ENTRANCEDOOR_OPENING_0_2>"));
+        PassengerController passenger = null;
+        for (int i = 0; i < 1000 && passenger?.myState != PassengerController.STATE.WAITFORDESTINATION; i++) {
+            sim.Frames(1);
+            passenger = Passengers().SingleOrDefault();
+        }
+        sim.Send(Sim.Update(2100, 4, Indication(2)));
+        for (int i = 0; i < 1000 && passenger.myState != PassengerController.STATE.GOTOEXIT; i++) sim.Frames(1);
+        Vector3 wait = GameObject.Find("ShaftLeft_0_2/POS_WAIT_ELEVATOR").transform.position, at = passenger.POS.position;
+        Assert.InRange(Vector3.Distance(new Vector3(wait.x, 0, wait.z), new Vector3(at.x, 0, at.z)), 0, 0.15f);
+    }
+
+    [Fact]
     public void PassengerCrossingTheRightCabinDoorBlocksAndClearsItsLightBarrierAndLoadsItsWeight() {
         using var sim = new Sim();
         sim.Accept();

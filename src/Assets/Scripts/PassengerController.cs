@@ -311,6 +311,7 @@ public class PassengerController : MonoBehaviour
 
 					if (myOuterPanel.GetComponent<OuterPanelController>().elevatorPosition == DESTINATIONFLOOR && myDestinationDoor.GetComponent<DoorController>().GetPos() > 0.9f)
 					{
+						walkList.Clear();
 						myState = STATE.LEAVEELEVATOR;
 						stateEntry = true;
 					}
