@@ -480,7 +480,7 @@ public class PassengerController : MonoBehaviour
 
 		if (myInnerPanel.GetComponent<InnerPanelController>().litOverload && AmILast())
 		{
-			anim.SetFloat("Forward", 0);
+			anim.SetFloat("forward", 0);
 			walkList.Clear();
 			stateEntry = true;
 			overloading = true;
