@@ -70,6 +70,7 @@ public class PassengerTests {
         Assert.NotEmpty(Passengers());
         Assert.All(Passengers(), p => Assert.NotEqual(PassengerController.STATE.WAITFORACTIVATION, p.myState));
         Assert.Equal(Passengers().Length.ToString(), sim.Find<Text>("Stats/Passengers").text);
+        Assert.Contains(Passengers(), p => p.USEHIGHPRIO);
     }
 
     [Fact]

@@ -744,7 +744,7 @@ public class XMLParser : MonoBehaviour {
 
             float activationTime = UnityEngine.Random.Range(Time.time + 1, Time.time + 11);
             int weight = UnityEngine.Random.Range(70, 90);
-            bool usesHighPrio = Convert.ToBoolean(UnityEngine.Random.Range(0, 1));
+            bool usesHighPrio = Convert.ToBoolean(UnityEngine.Random.Range(0, 2));
             Dictionary<String, String> passengerToAdd = new Dictionary<String, String>();
             passengerToAdd.Add("STARTINGFLOOR", startFloor.ToString());
             passengerToAdd.Add("DESTINATIONFLOOR", destFloor.ToString());
