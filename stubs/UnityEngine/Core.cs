@@ -182,7 +182,9 @@ namespace UnityEngine {
         public void StartCoroutine(string methodName, object value = null) {
             MethodInfo m = Host.Method(GetType(), methodName);
             object result = m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
-            Host.Step(new Host.Coroutine { routine = (IEnumerator)result, owner = this });
+            Host.Step(new Host.Coroutine { routine = (IEnumerator)result, owner = this, name = methodName });
         }
+
+        public void StopCoroutine(string methodName) => Host.coroutines.RemoveAll(c => c.owner == this && c.name == methodName);
     }
 }

@@ -25,6 +25,7 @@ public class Blink : MonoBehaviour
     public void activate()
     {
         activ = true;
+        StopCoroutine("blink");
         StartCoroutine("blink");
     }
 
