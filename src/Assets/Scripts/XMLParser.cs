@@ -113,6 +113,12 @@ public class XMLParser : MonoBehaviour {
         errorLog.Flush();
     }
 
+    void OnDestroy() {
+        if (errorLog != null) {
+            errorLog.Close();
+        }
+    }
+
     public Dictionary<String, String> Parse(string xml) {
         using (XmlReader reader = XmlReader.Create(new StringReader(xml))) {
             dict.Clear();
