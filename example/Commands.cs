@@ -54,7 +54,7 @@ public static class Commands {
                 if (target.GetComponent<Button>() is Button button) {
                     if (button.interactable) button.onClick.Invoke();
                 } else if (target.GetComponent<Toggle>() is Toggle toggle) {
-                    toggle.isOn = !toggle.isOn;
+                    if (toggle.interactable) toggle.isOn = !toggle.isOn;
                 } else {
                     Input.mousePosition = Camera.main.WorldToScreenPoint(target.transform.position);
                     held[KeyCode.Mouse0] = 1;
