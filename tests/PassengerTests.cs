@@ -37,15 +37,16 @@ public class PassengerTests {
     public void PassengerArrivingBeforeItReachedItsPlaceInTheCabinLeavesByTheWaitingPlace() {
         using var sim = new Sim();
         sim.Accept();
-        sim.Send(Sim.Setup, AddPassenger(0, 2, 1), Sim.Update(2000, 0, OpenAtGround + "<ENTRANCEDOOR_OPENING_0_2>1</ENTRANCEDOOR_OPENING_0_2>"));
+        sim.Send(Sim.Setup, AddPassenger(0, 1, 1), Sim.Update(2000, 0, OpenAtGround + "<ENTRANCEDOOR_OPENING_0_1>1</ENTRANCEDOOR_OPENING_0_1>"));
         PassengerController passenger = null;
         for (int i = 0; i < 1000 && passenger?.myState != PassengerController.STATE.WAITFORDESTINATION; i++) {
             sim.Frames(1);
             passenger = Passengers().SingleOrDefault();
         }
-        sim.Send(Sim.Update(2100, 4, Indication(2)));
+        for (int i = 1; i <= 10; i++) sim.Send(Sim.Update(2000 + i * 100, i * 0.2f, Indication(i / 10)));
         for (int i = 0; i < 1000 && passenger.myState != PassengerController.STATE.GOTOEXIT; i++) sim.Frames(1);
-        Vector3 wait = GameObject.Find("ShaftLeft_0_2/POS_WAIT_ELEVATOR").transform.position, at = passenger.POS.position;
+        Vector3 wait = GameObject.Find("ShaftLeft_0_1/POS_WAIT_ELEVATOR").transform.position, at = passenger.POS.position;
+        Assert.Equal(wait.y, at.y, 0.2f);
         Assert.InRange(Vector3.Distance(new Vector3(wait.x, 0, wait.z), new Vector3(at.x, 0, at.z)), 0, 0.15f);
     }
 
