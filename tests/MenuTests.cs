@@ -43,6 +43,7 @@ public class MenuTests {
         sim.Accept();
         sim.Send(Sim.Setup);
         Commands.Apply(command);
+        Thread.Sleep(100); // the read that the closed connection left pending has failed by the next frame
         sim.Frames(1);
         Assert.True(Host.HasQuit);
         Assert.Equal(new[] { "2 0 0" }, sim.Sent());

@@ -439,6 +439,8 @@ public class TCPClient : MonoBehaviour
         TCP_Send("<CLIENT><ACTIONTYPE>2</ACTIONTYPE><INFO1>0</INFO1><INFO2>0</INFO2></CLIENT>\n");
         System.Threading.Thread.Sleep(1000);
         client.Close();
+        m_state = TCP_State.Disconnected;
+        resetting = true;
         Application.Quit();
     }
 
